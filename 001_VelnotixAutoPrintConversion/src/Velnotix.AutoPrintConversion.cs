@@ -174,7 +174,7 @@ namespace Velnotix.AutoPrintConversion
             catch (Exception Ex)
             {
                 intReturnCode = RESULT.EXCEPTION_ERROR_OCCURRED;
-                Logging.AddEvent(LogEvent.TYPE.WARN, "Convert", "Exception occurred: " + Ex.Message, "", "");
+                Logging.Logging.AddEvent(LogEvent.TYPE.WARNING, "Convert", "Exception occurred: " + Ex.Message, "", "");
             }
 
             return intReturnCode;
@@ -321,12 +321,12 @@ namespace Velnotix.AutoPrintConversion
             if (strAutoPrintFormat.Contains(AUTO_PRINT_FORMAT_START_CHAR) == false && strAutoPrintFormat.Contains(AUTO_PRINT_FORMAT_END_CHAR) == false)
             {
                 intReturnCode = RESULT.AUTO_PRINT_FORMAT_MISSING;
-                Logging.AddEvent(LogEvent.TYPE.ERROR, "CheckAutoPrintFormatPresent", "Auto Print Hex String is missing", "", "");
+                Logging.Logging.AddEvent(LogEvent.TYPE.ERROR, "CheckAutoPrintFormatPresent", "Auto Print Hex String is missing", "", "");
             }
             else if (strAutoPrintFormat.Contains(AUTO_PRINT_FORMAT_START_CHAR) == false || strAutoPrintFormat.Contains(AUTO_PRINT_FORMAT_END_CHAR) == false)
             {
                 intReturnCode = RESULT.AUTO_PRINT_FORMAT_INVALID;
-                Logging.AddEvent(LogEvent.TYPE.ERROR, "CheckAutoPrintFormatPresent", "Auto Print Hex String " + P_strAutoPrintFormat + " is not valid", "", "");
+                Logging.Logging.AddEvent(LogEvent.TYPE.ERROR, "CheckAutoPrintFormatPresent", "Auto Print Hex String " + P_strAutoPrintFormat + " is not valid", "", "");
             }
 
             return intReturnCode;
@@ -361,7 +361,7 @@ namespace Velnotix.AutoPrintConversion
             {
                 this.intAutoPrintFormat = 0;
                 intReturnCode = RESULT.AUTO_PRINT_FORMAT_INVALID;
-                Logging.AddEvent(LogEvent.TYPE.ERROR, "SetAutoPrintFormat", string.Format("Auto Print Hex String {0} is not valid", P_strAutoPrintFormat), "", "");
+                Logging.Logging.AddEvent(LogEvent.TYPE.ERROR, "SetAutoPrintFormat", string.Format("Auto Print Hex String {0} is not valid", P_strAutoPrintFormat), "", "");
             }
 
             return intReturnCode;

@@ -49,6 +49,14 @@ namespace Velnotix.Logging
 			INFO,
 			WARNING,
 			ERR,
+			ERROR,
+			INFORMATION,
+			FAILUER,
+			DIAGNOSTICS,
+			CHILD,
+			EXCEPTION,
+			FATAL,
+			DEBUG,
 		}
 		#endregion Public Constants
 

@@ -53,6 +53,8 @@ namespace Velnotix.Logging
 		private static Queue<LogEvent> M_udtEventQueue;
 		// This object is used to trigger the thread that processes events in the LogEvent Queue
 		private static System.Timers.Timer M_obj_Timer;
+		// Taken by each timer tick while it writes the queue
+		private static readonly object M_obj_QueueLock = new object();
 		// The current log file
 		private static FileInfo M_udtFileInfo;
 		// Used to initialize the base file name
@@ -418,8 +420,11 @@ namespace Velnotix.Logging
 		/// <param name="e">Any arguments contained in the event.</param>
 		private static void OnTimedEvent(object source, ElapsedEventArgs e)
 		{
-			// Timer handler; runs on a thread pool thread.
-			ProcessQueue();
+			// Timer handler; runs on a thread pool thread. Ticks take turns, so a tick that fires
+			// during a slow write cannot append to the file at the same time and lose its event
+			// to a sharing violation.
+			lock (M_obj_QueueLock)
+				ProcessQueue();
 		}
 
 		#endregion Private Methods

@@ -655,7 +655,7 @@ namespace ModuleLandingPage.ViewModels
                     // Readings with no elements are neither logged nor exported.
                     if (AutoConversion.ObjectList.Count > 0)
                     {
-                        Velnotix.Logging.Logging.AddEvent(Velnotix.Logging.LogEvent.TYPE.Debug,
+                        Velnotix.Logging.Logging.AddEvent(Velnotix.Logging.LogEvent.TYPE.DEBUG,
                             "CommunicationOnOnLiveDataStreamReceived",
                             $"Reading Block = {ReadingData}", "", "");
 
@@ -664,7 +664,7 @@ namespace ModuleLandingPage.ViewModels
                         try { OutputClass.LogToCSVFile(CurrentReading.ReadingElements, CurrentSessionOutputFile); }
                         catch (Exception x)
                         {
-                            Velnotix.Logging.Logging.AddEvent(Velnotix.Logging.LogEvent.TYPE.Error,
+                            Velnotix.Logging.Logging.AddEvent(Velnotix.Logging.LogEvent.TYPE.ERROR,
                             "CommunicationOnOnLiveDataStreamReceived",
                             $"Exception while attempting to output to CSV: {x.Message}", "", "");
                         }
@@ -672,7 +672,7 @@ namespace ModuleLandingPage.ViewModels
                         try { ExcelExportDLL.AddReading(CurrentReading.ReadingElements); }
                         catch (Exception x)
                         {
-                            Velnotix.Logging.Logging.AddEvent(Velnotix.Logging.LogEvent.TYPE.Error,
+                            Velnotix.Logging.Logging.AddEvent(Velnotix.Logging.LogEvent.TYPE.ERROR,
                             "CommunicationOnOnLiveDataStreamReceived",
                             $"Exception while attempting to output to Excel: {x.Message}", "", "");
                         }
@@ -681,7 +681,7 @@ namespace ModuleLandingPage.ViewModels
                 else
                 {
                     // Unconvertible records are logged at Debug level and dropped.
-                    Velnotix.Logging.Logging.AddEvent(Velnotix.Logging.LogEvent.TYPE.Debug,
+                    Velnotix.Logging.Logging.AddEvent(Velnotix.Logging.LogEvent.TYPE.DEBUG,
                         "CommunicationOnOnLiveDataStreamReceived",
                         $"Reading Block = {ReadingData} Conversion Status = {RetVal}", "", "");
                 }
