@@ -5,6 +5,7 @@ using Microsoft.Office.Interop.Excel;
 using Velnotix.Logging;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
+using RESULT = Velnotix.ExcelExport.ExcelExport.RESULT;
 
 namespace Velnotix.ExcelExport
 {
@@ -333,6 +334,48 @@ namespace Velnotix.ExcelExport
             }
 
             return (Array.Empty<object>());
+        }
+
+        /// <summary>
+        /// Description: Sets where readings, column names and statistics are written from where the
+        /// readings and statistics tables stand on the current worksheet
+        /// </summary>
+        /// <param name="P_strReadingTable">The reading table name</param>
+        /// <param name="P_strStatisticsTable">The statistics table name</param>
+        /// <param name="P_intRow">Set to the first row that readings are written to</param>
+        public void SetupColumnsAndRows(string P_strReadingTable, string P_strStatisticsTable, ref int P_intRow)
+        {
+            try
+            {
+                // A table address such as "$B$4:$F$20" starts at its header row 4 and first column
+                // B. Readings go in the rows below the header, and the row number one column left.
+                string[] strReadingsCell = TableFirstCell(P_strReadingTable);
+                intStartColumnNumber = ExcelColumnNameToNumber(strReadingsCell[0]);
+                intHeaderRowNumber = int.Parse(strReadingsCell[1]);
+                P_intRow = intHeaderRowNumber + 1;
+
+                // Statistics go in the first column below the header, and their names one column
+                // left, as the row numbers of the readings.
+                if (ExcelExport.XMLSettings.Statistics_Required)
+                {
+                    string[] strStatisticsCell = TableFirstCell(P_strStatisticsTable);
+                    intStatsColumnNumber = ExcelColumnNameToNumber(strStatisticsCell[0]);
+                    intStatsStartRowNumber = int.Parse(strStatisticsCell[1]) + 1;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logging.Logging.AddEvent(LogEvent.TYPE.CHILD, "SetupColumnsAndRows", string.Concat("Exception occurred: ", ex.Message), "", "");
+            }
+        }
+
+        /// <summary>
+        /// Description: Splits the first cell of a table's address into its column name and row, e.g. "$B$4:$F$20" gives "B" and "4"
+        /// </summary>
+        /// <param name="P_strTableName">The table name</param>
+        private string[] TableFirstCell(string P_strTableName)
+        {
+            return wsWorksheet.ListObjects[P_strTableName].Range.Address.Split(EXCEL_RANGE)[0].Split(new[] { EXCEL_ABSOLUTE }, StringSplitOptions.RemoveEmptyEntries);
         }
 
         /// <summary>
