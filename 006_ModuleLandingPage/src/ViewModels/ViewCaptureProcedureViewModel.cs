@@ -536,6 +536,8 @@ namespace ModuleLandingPage.ViewModels
                 // C:\T\.
                 TemplateFilePath =
                     Path.GetFullPath(TemplateFileAddress).Replace(TemplateFileInfo.Name, "");
+                // The session's .csv and .xlsx go beside the template.
+                ExcelExport.OutputPath = TemplateFilePath.TrimEnd('\\');
                 // Base name with no extension, shared by the CSV and the .xlsx, e.g. "Readings
                 // Capture COM3 yyyy-MM-dd HH-mm-ss" on a 24-hour clock. Two sessions on one port
                 // in the same second get the same name.

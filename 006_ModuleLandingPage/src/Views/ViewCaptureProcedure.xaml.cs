@@ -1,4 +1,5 @@
 using System.Windows.Controls;
+using ModuleLandingPage.ViewModels;
 
 namespace ModuleLandingPage.Views
 {
@@ -12,6 +13,7 @@ namespace ModuleLandingPage.Views
         {
             // Must run before the named controls rbFast, rbSlow and TemplateName are used.
             InitializeComponent();
+            DataContext = new ViewCaptureProcedureViewModel();
         }
         
     }
