@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using Velnotix.ExcelExport;
 using Xunit;
 
@@ -48,13 +49,13 @@ namespace Tests
         }
 
         [Fact]
-        public void StartWithoutExcelDoesNotStartTheSpreadsheet()
+        public async Task StartWithoutExcelDoesNotStartTheSpreadsheet()
         {
             string template = Path.Combine(folder, "Template.xlsx");
             File.WriteAllText(template, "");
             var export = new ExcelExport();
 
-            Assert.NotEqual(ExcelExport.RESULT.OK, export.Start(template).Result);
+            Assert.NotEqual(ExcelExport.RESULT.OK, await export.Start(template));
             Assert.False(export.SpreadsheetStarted);
         }
 
