@@ -62,7 +62,7 @@ namespace Prism.Commands
             return this;
         }
 
-        public void RaiseCanExecuteChanged()
+        private void RaiseCanExecuteChanged()
         {
             if (synchronizationContext == null || synchronizationContext == SynchronizationContext.Current)
                 CanExecuteChanged?.Invoke(this, EventArgs.Empty);
