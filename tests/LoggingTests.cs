@@ -51,9 +51,13 @@ namespace Tests
                 Thread.Sleep(1100);
                 Logging.AddEvent(LogEvent.TYPE.INFO, "Big", new string('x', 1100));
 
-                Assert.True(WaitFor(() => Logging.CurrentLogFile != firstFile));
+                Assert.True(WaitFor(() => ReadLines(firstFile).Any(l => l.Contains("Log continued in "))));
+                Assert.NotEqual(firstFile, Logging.CurrentLogFile);
                 Assert.Contains(ReadLines(firstFile), l => l.Contains("Log continued in " + Logging.CurrentLogFile));
                 Assert.True(WaitFor(() => ReadLines(Logging.CurrentLogFile).Any(l => l.Contains("Log continued from " + firstFile))));
+                // The event that crossed the limit stays in the old file only.
+                Assert.Single(ReadLines(firstFile), l => l.Contains("|Big|"));
+                Assert.DoesNotContain(ReadLines(Logging.CurrentLogFile), l => l.Contains("|Big|"));
             }
             finally
             {

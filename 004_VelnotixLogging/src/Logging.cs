@@ -382,7 +382,10 @@ namespace Velnotix.Logging
 								AddEvent(LogEvent.TYPE.INFO, "LOG CHANGE", "Log continued from " + P_strOldFileName);
 								AddEvent(LogEvent.TYPE.INFO, "Header", M_strHeader);
 							}
-							File.SetAttributes(CurrentLogFile, FileAttributes.ReadOnly);
+							// After a change of file the new file is not written yet; setting its
+							// attributes would throw and write the event again through a retry.
+							if (File.Exists(CurrentLogFile))
+								File.SetAttributes(CurrentLogFile, FileAttributes.ReadOnly);
 
 							UpdateStatus?.Invoke(P_udtTempLogEvent);
 						}
