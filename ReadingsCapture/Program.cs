@@ -17,7 +17,6 @@ namespace ReadingsCapture
     public class Program : IRegionManager, IContainerRegistry, IContainerProvider
     {
         private readonly Dictionary<string, ContentControl> regions = new Dictionary<string, ContentControl>();
-        private readonly Dictionary<string, Type> navigationViews = new Dictionary<string, Type>();
 
         [STAThread]
         public static void Main()
@@ -41,9 +40,11 @@ namespace ReadingsCapture
             return this;
         }
 
+        /// <summary>
+        /// Nothing navigates between views in this program, so there is nothing to record.
+        /// </summary>
         public void RegisterForNavigation<TView>()
         {
-            navigationViews[typeof(TView).Name] = typeof(TView);
         }
     }
 }

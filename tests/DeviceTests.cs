@@ -16,7 +16,7 @@ namespace Tests
         private static StandardVelnotixDevice Device(string port) =>
             new StandardVelnotixDevice(new SerialPortCommunication(new SerialPortStream()) { ComPort = port, ComBaudRate = 9600 });
 
-        internal static string RepositoryFile(string relativePath)
+        private static string RepositoryFile(string relativePath)
         {
             var folder = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory);
             while (!File.Exists(Path.Combine(folder.FullName, relativePath)))
