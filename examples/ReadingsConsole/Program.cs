@@ -32,8 +32,9 @@ namespace ReadingsConsole
 
             // The export's settings sit beside the template with the same name, e.g. Plan.xml.
             var export = new ExcelExport();
-            if (template != null && File.Exists(Path.ChangeExtension(template, ".xml")))
-                export.SetSettings(Path.ChangeExtension(template, ".xml"));
+            string settings = template == null ? null : Path.ChangeExtension(template, ".xml");
+            if (File.Exists(settings))
+                export.SetSettings(settings);
             Console.WriteLine("ExcelExport.Start: " + export.Start(template).Result);
 
             // The session's files go beside the template, or in the current folder without one.
