@@ -24,8 +24,16 @@ namespace Tests
             return condition();
         }
 
-        private static string[] ReadLines(string file) =>
-            File.Exists(file) ? File.ReadAllLines(file) : new string[0];
+        /// <summary>
+        /// Reads the log as a viewer would, sharing it with the writer: a reader that held it
+        /// alone would make the logger's writes fail.
+        /// </summary>
+        private static string[] ReadLines(string file)
+        {
+            if (!File.Exists(file)) return new string[0];
+            using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                return reader.ReadToEnd().Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
+        }
 
         [Fact]
         public void AddedEventIsWrittenAndParsedBack()
@@ -38,6 +46,30 @@ namespace Tests
             Assert.Equal("Test ID", logEvent.ID);
             Assert.Equal("Reading dropped", logEvent.Description);
             Assert.Equal("Velnotix.Tests", logEvent.CalledBy);
+        }
+
+        [Fact]
+        public void EventsAddedFromSeveralThreadsAreEachWrittenOnce()
+        {
+            const int Threads = 4, EventsPerThread = 250;
+            string id = Guid.NewGuid().ToString("N");
+            var start = new Barrier(Threads);
+            var threads = Enumerable.Range(0, Threads).Select(t => new Thread(() =>
+            {
+                start.SignalAndWait();
+                for (int i = 0; i < EventsPerThread; i++)
+                    Logging.AddEvent(LogEvent.TYPE.INFO, id, t + "-" + i);
+            })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+
+            // One event is written each tick, so this takes a few seconds.
+            Func<string[]> written = () => ReadLines(Logging.CurrentLogFile).Where(l => l.Contains("|" + id + "|")).ToArray();
+            for (int i = 0; i < 600 && written().Length < Threads * EventsPerThread; i++)
+                Thread.Sleep(25);
+            Thread.Sleep(100);
+            Assert.Equal(Threads * EventsPerThread, written().Select(l => LogEvent.Parse(l).Description).Distinct().Count());
+            Assert.Equal(Threads * EventsPerThread, written().Length);
         }
 
         [Fact]

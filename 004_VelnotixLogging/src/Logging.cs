@@ -55,6 +55,8 @@ namespace Velnotix.Logging
 		private static System.Timers.Timer M_obj_Timer;
 		// Taken by each timer tick while it writes the queue
 		private static readonly object M_obj_QueueLock = new object();
+		// Taken for each enqueue and dequeue, since events are added from any thread
+		private static readonly object M_obj_EventQueueLock = new object();
 		// The current log file
 		private static FileInfo M_udtFileInfo;
 		// Used to initialize the base file name
@@ -215,7 +217,8 @@ namespace Velnotix.Logging
 						M_udtEventQueue = new Queue<LogEvent>();
 
 						// Fires every 5 ms on a thread pool thread and keeps firing because
-						// AutoReset is true.
+						// AutoReset is true. A timer from an earlier start is stopped first.
+						M_obj_Timer?.Dispose();
 						M_obj_Timer = new Timer(5);
 						M_obj_Timer.Elapsed += OnTimedEvent;
 						M_obj_Timer.AutoReset = true;
@@ -267,7 +270,8 @@ namespace Velnotix.Logging
 				P_udtLogEvent.CalledBy = Assembly.GetCallingAssembly().GetName().Name;
 				// Before StartLogging has run, events are discarded without an error.
 				if (M_udtEventQueue != null)
-					M_udtEventQueue.Enqueue(P_udtLogEvent);
+					lock (M_obj_EventQueueLock)
+						M_udtEventQueue.Enqueue(P_udtLogEvent);
 			}
 			catch { }
 		}
@@ -345,7 +349,8 @@ namespace Velnotix.Logging
 			// waits for the next tick.
 			while (M_udtEventQueue.Count > 0)
 			{
-				P_udtTempLogEvent = M_udtEventQueue.Dequeue();
+				lock (M_obj_EventQueueLock)
+					P_udtTempLogEvent = M_udtEventQueue.Dequeue();
 				P_intRetries = 0;
 
 				if (P_udtTempLogEvent != null)
@@ -387,7 +392,8 @@ namespace Velnotix.Logging
 							if (File.Exists(CurrentLogFile))
 								File.SetAttributes(CurrentLogFile, FileAttributes.ReadOnly);
 
-							UpdateStatus?.Invoke(P_udtTempLogEvent);
+							// The event is written: a handler that throws must not make it be written again.
+							try { UpdateStatus?.Invoke(P_udtTempLogEvent); } catch { }
 						}
 						catch (Exception exc)
 						{
