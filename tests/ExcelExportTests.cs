@@ -34,6 +34,21 @@ namespace Tests
         }
 
         [Fact]
+        public void SettingsFileOpenInAReaderStillLoads()
+        {
+            string file = Path.Combine(folder, "Template.xml");
+            var settings = new ExcelExportSettings();
+            settings.SetSettingsFile(file);
+            settings.Readings_Table_Name = "Torque Readings";
+            settings.SaveSettings();
+
+            settings.Readings_Table_Name = "Changed";
+            using (new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+                Assert.Equal(ExcelExport.RESULT.OK, settings.LoadSettings());
+            Assert.Equal("Torque Readings", settings.Readings_Table_Name);
+        }
+
+        [Fact]
         public void MissingOrMalformedSettingsFileLeavesValues()
         {
             var settings = new ExcelExportSettings();
@@ -65,6 +80,13 @@ namespace Tests
             var export = new ExcelExport();
             Assert.Equal(ExcelExport.RESULT.AUTO_PRINT_MISSING, export.AddReading(null));
             Assert.Equal(ExcelExport.RESULT.AUTO_PRINT_MISSING, export.AddReading(new List<object>()));
+        }
+
+        [Fact]
+        public void ReadingTextKeepsAnEmptyFirstField()
+        {
+            Assert.Equal("#12.5#Nm", new Reading(new List<object> { null, "12.5", "Nm" }).ElementsString());
+            Assert.Equal("#12.5", new Reading(new List<object> { "", 12.5 }).ElementsString());
         }
 
         [Fact]

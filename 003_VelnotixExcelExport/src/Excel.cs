@@ -105,7 +105,9 @@ namespace Velnotix.ExcelExport
                             SpreadsheetFilename = P_strExcelWorkbook;
 
                             //Open the Excel sheet
-                            wbWorkBook = appExcel.Workbooks.Open(P_strExcelWorkbook);
+                            // An Excel started here that can't open the workbook is quit, not left hidden.
+                            try { wbWorkBook = appExcel.Workbooks.Open(P_strExcelWorkbook); }
+                            catch { appExcel.Quit(); appExcel = null; throw; }
 
                             // Add delay to ensure add-in startup logic has completed. 
                             await Task.Delay(5); // Wait 5ms (this can be lengthened)
@@ -161,7 +163,9 @@ namespace Velnotix.ExcelExport
                     }
                     else
                     {
-                        if (!IsExcelRunning(P_strExcelSaveAsFilename))
+                        // Only the process is checked: the target may be a new file, the workbook's own file
+                        // or an existing file that nothing holds open.
+                        if (!IsExcelRunning())
                         {
                             lResult = RESULT.EXCEL_NOT_RUNNING;
                             Logging.Logging.AddEvent(LogEvent.TYPE.ERROR, "Save", "Excel not running", "", "");
@@ -169,15 +173,14 @@ namespace Velnotix.ExcelExport
                         else
                         {
                             // Alerts are turned off so SaveAs can overwrite an existing file
-                            // without a prompt. If SaveAs throws, the catch below runs and alerts
-                            // stay off.
+                            // without a prompt, and turned on again even if SaveAs throws.
                             appExcel.DisplayAlerts = false;
-                            appExcel.ActiveWorkbook.SaveAs(P_strExcelSaveAsFilename);
+                            try { appExcel.ActiveWorkbook.SaveAs(P_strExcelSaveAsFilename); }
+                            finally { appExcel.DisplayAlerts = true; }
 
                             await Task.Delay(5); // Wait 5ms (this can be lengthened)
 
                             Logging.Logging.AddEvent(LogEvent.TYPE.CHILD, "Save", string.Concat("File ", P_strExcelSaveAsFilename, " saved"), "", "");
-                            appExcel.DisplayAlerts = true;
                         }
                     }
                 }
@@ -226,6 +229,10 @@ namespace Velnotix.ExcelExport
                         Marshal.ReleaseComObject(appExcel);
 
                         appExcel = null;
+                        wbWorkBook = null;
+                        wsWorksheet = null;
+                        proExcelProcess.Dispose();
+                        proExcelProcess = null;
 
                         GC.Collect();
 
@@ -441,8 +448,8 @@ namespace Velnotix.ExcelExport
                             // Opening the saved file with FileShare.None only succeeds when no
                             // other process holds it. A successful open therefore means the
                             // workbook is not open anywhere, and Excel is reported as not running
-                            // for that file. A failed open counts as running. This makes Save go
-                            // ahead only when the target file is already held open.
+                            // for that file. A failed open counts as running, so the capture
+                            // screen can tell when its session workbook has been closed.
                             stream = File.Open(P_strExcelWorkbook, FileMode.Open, FileAccess.Read, FileShare.None);
                             
                             found = false;

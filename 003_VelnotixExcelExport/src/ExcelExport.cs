@@ -390,7 +390,8 @@ namespace Velnotix.ExcelExport
 
 				// The reading is copied before it is queued. The caller's Reading object is not
 				// the one that gets processed.
-				readingQueue.Enqueue(new Reading(lObjReading));
+				lock (readingQueue)
+					readingQueue.Enqueue(new Reading(lObjReading));
 				Logging.Logging.AddEvent(LogEvent.TYPE.ERROR, "AddReading",
 					"Reading add to queue: " + lObjReading.ElementsString(), "", "");
 			}
@@ -608,7 +609,7 @@ namespace Velnotix.ExcelExport
 			}
 			else
 			{
-				SetAutoPrintFormat(P_strAutoPrintFormat);
+				eResult = SetAutoPrintFormat(P_strAutoPrintFormat);
 			}
 
 			return eResult;
@@ -672,9 +673,8 @@ namespace Velnotix.ExcelExport
 			if (IsAutoPrintBitSet(AUTO_PRINT_FORMAT.SECONDARY_PRESENT))
 			{
 				intAutoPrintIndex++;
-				// Secondary values are parsed with the current culture, unlike torque, which
-				// passes through ConvertToFloatingPoint.
-				float fltValue = float.Parse(P_lstAutoPrint[intAutoPrintIndex].ToString());
+				// Secondary values pass through ConvertToFloatingPoint, as torque does.
+				float fltValue = ConvertToFloatingPoint(P_lstAutoPrint[intAutoPrintIndex]);
 				{
 					if (IsColumnWanted(XMLSettings.Secondary_Value_Column_Number))
 					{
@@ -716,7 +716,7 @@ namespace Velnotix.ExcelExport
 			if (IsAutoPrintBitSet(P_intBitPosition))
 			{
 				intAutoPrintIndex++;
-				float fltValue = float.Parse(P_lstAutoPrint[intAutoPrintIndex].ToString());
+				float fltValue = ConvertToFloatingPoint(P_lstAutoPrint[intAutoPrintIndex]);
 
 				if (IsColumnWanted(P_intColumnNumber))
 				{
@@ -810,7 +810,8 @@ namespace Velnotix.ExcelExport
 				Reading lObjReading = new Reading();
 				try
 				{
-					lObjReading = readingQueue.Dequeue();
+					lock (readingQueue)
+						lObjReading = readingQueue.Dequeue();
 					Logging.Logging.AddEvent(LogEvent.TYPE.ERROR, "ProcessQueue",
 						"Reading taken from queue: " + lObjReading.ElementsString(), "", "");
 
@@ -951,7 +952,7 @@ namespace Velnotix.ExcelExport
 
 		#region Elapsed event handlers
 
-		private static Timer objTimer;
+		private Timer objTimer;
 
 		private void OnTimedEvent(Object P_objSource, ElapsedEventArgs P_elpsdeArgs)
 		{
@@ -959,10 +960,10 @@ namespace Velnotix.ExcelExport
 			// run ProcessQueue concurrently.
 			objTimer.Enabled = false;
 
-			// Readings accumulate in the queue until Start or StartLive succeeds.
-			if (SpreadsheetStarted) ProcessQueue();
-
-			objTimer.Enabled = true;
+			// Readings accumulate in the queue until Start or StartLive succeeds. The timer is
+			// switched on again even when a write fails inside ProcessQueue's handlers.
+			try { if (SpreadsheetStarted) ProcessQueue(); }
+			finally { objTimer.Enabled = true; }
 		}
 
 		#endregion

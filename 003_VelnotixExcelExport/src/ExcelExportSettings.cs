@@ -847,9 +847,9 @@ namespace Velnotix.ExcelExport
             ExcelExport.RESULT eRes = ExcelExport.RESULT.OK;
             try
             {
-                // FileMode.Open requires the file to exist already. Any open, read or format error
-                // is turned into SETTINGS_FILE_INVALID by the catch below.
-                using(FileStream rsReader = new FileStream(P_strFilename, FileMode.Open))
+                // FileMode.Open requires the file to exist already; it is opened for reading only. Any
+                // open, read or format error is turned into SETTINGS_FILE_INVALID by the catch below.
+                using(FileStream rsReader = new FileStream(P_strFilename, FileMode.Open, FileAccess.Read))
                 {
                     // The ref argument is replaced only when deserialisation succeeds. On failure
                     // it keeps the object the caller passed in.

@@ -52,11 +52,13 @@ namespace Velnotix.ExcelExport
             // Fields are joined with a single #, so three entries 12.5, "Nm" and null give
             // "12.5#Nm#". A null entry gives an empty field.
             string strFields = "";
+            bool blnFirst = true;
             foreach (var element in ReadingElements)
             {
-                if (strFields != "")
+                if (!blnFirst)
                     strFields += "#";
                 strFields += element?.ToString();
+                blnFirst = false;
             }
             return strFields;
         }

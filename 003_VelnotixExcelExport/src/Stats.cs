@@ -238,8 +238,8 @@ namespace Velnotix.ExcelExport
             double sum = 0.0;
             double SumOfSquares = 0.0;
             // These are starting extremes that the first value in the range replaces.
-            double maxValue = -99999;
-            double minValue = 99999;
+            double maxValue = double.MinValue;
+            double minValue = double.MaxValue;
             // The count is refreshed here. Calculate's gates and the index clamp in
             // CalculateMeanAndRange both rely on it, so this must run before the subgroup pass.
             M_intNumberOfValues = M_sngValues.Count;
@@ -293,8 +293,8 @@ namespace Velnotix.ExcelExport
         {
             double sum = 0.0;
             double SumOfSquares = 0.0;
-            double maxValue = -99999;
-            double minValue = 99999;
+            double maxValue = double.MinValue;
+            double minValue = double.MaxValue;
             // On an early return the caller's mean and range keep whatever values they held before
             // the call.
             if (P_intStartValue < 0)
