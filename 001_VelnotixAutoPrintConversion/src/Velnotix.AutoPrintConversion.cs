@@ -291,11 +291,12 @@ namespace Velnotix.AutoPrintConversion
                 string strUnits = string.Empty;
                 float sngValue = 0;
 
-                for (int intIndex = 0; intIndex < strAutoPrint.Length; intIndex++)
+                for (int intIndex = 0; intIndex <= strAutoPrint.Length; intIndex++)
                 {
                     // The first character at or above 'A' ends the number; digits, '.', ',' and
-                    // '-' all sort below it. For "52.5Nm" this gives 52.5 and "Nm".
-                    if (strAutoPrint[intIndex] >= AUTO_PRINT_CHARACTER_A)
+                    // '-' all sort below it. For "52.5Nm" this gives 52.5 and "Nm", and for "52.5"
+                    // with no letter the whole token is the number.
+                    if (intIndex == strAutoPrint.Length || strAutoPrint[intIndex] >= AUTO_PRINT_CHARACTER_A)
                     {
                         string strNumber = strAutoPrint.Substring(0, intIndex);
                         sngValue = Conversion.ConvertToFloatingPoint(strNumber.Trim());
@@ -304,8 +305,7 @@ namespace Velnotix.AutoPrintConversion
                     }
                 }
 
-                // A token with no letter never sets a value, so it becomes "0" with no units. The
-                // value is written with invariant culture so the output always uses '.'.
+                // The value is written with invariant culture so the output always uses '.'.
                 ObjectList.Add(sngValue.ToString(CultureInfo.InvariantCulture) + strUnits);
                 intAutoPrintIndex += 1;
             }

@@ -636,12 +636,12 @@ namespace Velnotix.ExcelExport
 			float fltValue = 0;
 
 			/* Break apart a String to extract Value & Units */
-			for (int intI = 0; intI < strValueUnits.Length; intI++)
+			for (int intI = 0; intI <= strValueUnits.Length; intI++)
 			{
 				// The first character at or above 'A' starts the units. For example, "110.5Nm"
-				// gives the value 110.5 and the units "Nm". With no letter, the value stays 0 and
-				// the units stay empty, yet the 0 is still added to the torque statistics.
-				if (strValueUnits[intI] >= AUTO_PRINT_CHARACTER_A) /* All Ascii characters are equal to or greater */
+				// gives the value 110.5 and the units "Nm". With no letter, the whole text is the
+				// value and the units stay empty.
+				if (intI == strValueUnits.Length || strValueUnits[intI] >= AUTO_PRINT_CHARACTER_A) /* All Ascii characters are equal to or greater */
 				{
 					/* than 41 Hex, e.g. A=41, a=61 */
 					string strValue = strValueUnits.Substring(0, intI);
