@@ -39,10 +39,11 @@ namespace Velnotix.Communication.Devices
             // is closed.
             this._iCommunication.WriteThenReadData(new MessageTransfer() { MessageToWrite = "<\r", WriteAndWaitForReply = false, WriteAndReadInterval = 150,Retries =1 });
 
-            // The read thread starts before the handler is attached, so the first events may be
-            // missed.
-            this._iCommunication.StartAsyncReadThread();
+            // The handler is attached once, however often this is called, and before the read
+            // thread starts, so its first events reach it.
+            this._iCommunication.OnLiveDataProcessed -= OnLowerLiveDataProcessed;
             this._iCommunication.OnLiveDataProcessed += OnLowerLiveDataProcessed;
+            this._iCommunication.StartAsyncReadThread();
         }
 
         public void StopListeningLiveTrace()
@@ -55,15 +56,18 @@ namespace Velnotix.Communication.Devices
         {
             try
             {
-                // The list is shared with the read thread; bytes added between the copy and Clear
-                // are lost.
+                // The list is shared with the read thread, which adds to it under the same lock, so
+                // no byte arrives between the copy and Clear.
                 var intBytes = this._iCommunication.IncomingDataStream;
 
                 ASCIIEncoding ascii = new ASCIIEncoding();
-                // ASCII decoding turns bytes above 127 into '?'.
-                var textString = ascii.GetString(intBytes.ToArray());
-                _iCommunication.IncomingDataStream.Clear();
-                return textString;
+                lock (intBytes)
+                {
+                    // ASCII decoding turns bytes above 127 into '?'.
+                    var textString = ascii.GetString(intBytes.ToArray());
+                    intBytes.Clear();
+                    return textString;
+                }
             }
             catch (Exception EX)
             {
@@ -81,9 +85,10 @@ namespace Velnotix.Communication.Devices
         /// </summary>
         private void OnLowerLiveDataProcessed(object P_udtSender, LiveDataStreamEventArgs P_udtE)
         {
-            this.OnLiveDataProcessed?.BeginInvoke(this, new LiveDataStreamEventArgs(new MessageUpdate(){
+            // Already off the read thread, so every listener is called here in turn.
+            this.OnLiveDataProcessed?.Invoke(this, new LiveDataStreamEventArgs(new MessageUpdate(){
                 StatusMessage = P_udtE.LiveMessageUpdate.StatusMessage
-            }), null, null);
+            }));
         }
     }
 }

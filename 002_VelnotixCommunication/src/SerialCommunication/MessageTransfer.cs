@@ -14,8 +14,8 @@ namespace Velnotix.Communication.SerialCommunication
             this.MessageToWrite = string.Empty;
             this.MessageRead = string.Empty;
             this.WriteAndWaitForReply = false;
-            // Only the retry count and the wait-for-reply flag are read by
-            // SerialPortCommunication; this value goes to a timer that does nothing.
+            // With a reply wanted, SerialPortCommunication waits this long for it after each
+            // write, checking every WriteAndReadInterval.
             this.TimeOut = 1000;
             this.WriteAndReadInterval = 10;
             this.Retries = 3;

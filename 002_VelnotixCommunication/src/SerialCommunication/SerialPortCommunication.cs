@@ -5,7 +5,9 @@ using RJCP.IO.Ports;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace Velnotix.Communication.SerialCommunication
 {
@@ -20,8 +22,7 @@ namespace Velnotix.Communication.SerialCommunication
         private bool ForceJumpOutOfThread { get; set; }
         public string ComPort { get; set; }
         /// <summary>
-        /// Filled by the read thread and emptied by GetStreamData with no lock, so the two can
-        /// overlap.
+        /// Filled by the read thread and emptied by GetStreamData, each under a lock on the list.
         /// </summary>
         public List<byte> IncomingDataStream { get; set; } = new List<byte>();
         public int ComBaudRate { get; set; } = 921600;
@@ -111,6 +112,22 @@ namespace Velnotix.Communication.SerialCommunication
                         {
                             return messageTransfer;
                         }
+
+                        // The reply is waited for up to TimeOut, checked every WriteAndReadInterval; with
+                        // none the command is written again, and Status stays false after the last retry.
+                        DateTime ReplyDeadline = DateTime.Now.AddMilliseconds(messageTransfer.TimeOut);
+                        while (this._ISerialPortStream.BytesToRead == 0 && DateTime.Now < ReplyDeadline)
+                            Thread.Sleep(messageTransfer.WriteAndReadInterval);
+                        if (this._ISerialPortStream.BytesToRead > 0)
+                        {
+                            // The short pause lets the rest of the reply arrive before it is read.
+                            Thread.Sleep(messageTransfer.WriteAndReadInterval);
+                            byte[] ReplyBytes = new byte[this._ISerialPortStream.BytesToRead];
+                            int nRead = this._ISerialPortStream.Read(ReplyBytes, 0, ReplyBytes.Length);
+                            messageTransfer.MessageRead = Encoding.ASCII.GetString(ReplyBytes, 0, nRead);
+                            messageTransfer.Status = true;
+                            return messageTransfer;
+                        }
                     }
 
                 }
@@ -138,7 +155,7 @@ namespace Velnotix.Communication.SerialCommunication
         }
         /// <summary>
         /// Polls the stream until it closes or ForceJumpOutOfThread is set; handlers run
-        /// asynchronously through BeginInvoke, so they see events late and on pool threads.
+        /// asynchronously through Task.Run, so they see events late and on pool threads.
         /// </summary>
         private void LiveReadIncomingData()
         {
@@ -151,14 +168,12 @@ namespace Velnotix.Communication.SerialCommunication
                     // While idle a NO_DATA_ARRIVING status goes out about once a second.
                     if (nBytes == 0)
                     {
-                        this.OnLiveDataProcessed?.BeginInvoke(this,
+                        Task.Run(() => this.OnLiveDataProcessed?.Invoke(this,
                             new LiveDataStreamEventArgs(new MessageUpdate
                             {
                                 StatusMessage = "No data arriving from device.",
                                 EnumDataStreamingStatus = DeviceDataStreamingStatus.NO_DATA_ARRIVING
-                            }),
-                            null,
-                            null);
+                            })));
 
                         Thread.Sleep(1000);
                     }
@@ -173,9 +188,9 @@ namespace Velnotix.Communication.SerialCommunication
                         int nResult = this._ISerialPortStream.Read(buff, 0, nBytes);
                         byte LastByte = buff[buff.Length - 1];
                         // Keeps reading until the chunk ends in LF (10) or CR (13), so a chunk
-                        // always ends on a line break; if none arrives this loop never exits and
-                        // ignores the stop flag.
-                        while (LastByte != 10 && LastByte != 13)
+                        // ends on a line break, unless a stop or a closed port ends the wait first;
+                        // the unfinished chunk is then kept.
+                        while (LastByte != 10 && LastByte != 13 && this._ISerialPortStream.IsOpen && this.ForceJumpOutOfThread == false)
                         {
                             Thread.Sleep(100);
                             int nBytesAgain = this._ISerialPortStream.BytesToRead;
@@ -191,19 +206,20 @@ namespace Velnotix.Communication.SerialCommunication
                         // Builds decimal text for the log, e.g. bytes 65 13 give " 65 13".
                         string result = buff.Aggregate(string.Empty, (current, byteData) => current + (" " + byteData.ToString()));
 
-                        this.IncomingDataStream.AddRange(buff);
+                        lock (this.IncomingDataStream)
+                            this.IncomingDataStream.AddRange(buff);
 
                         Logging.Logging.AddEvent(LogEvent.TYPE.DIAGNOSTICS, this.ComPort, result, "LiveReadIncomingData", "");
 
 
                         // The status text reports nBytes from the first read, not the full chunk
                         // length.
-                        this.OnLiveDataProcessed?.BeginInvoke(this, new LiveDataStreamEventArgs(new MessageUpdate()
+                        Task.Run(() => this.OnLiveDataProcessed?.Invoke(this, new LiveDataStreamEventArgs(new MessageUpdate()
                         {
                             RawLowerData = buff,
                             StatusMessage = string.Format("{0} Bytes left to Receive data from the device ...", nBytes),
                             EnumDataStreamingStatus = DeviceDataStreamingStatus.DATA_ARRIVING
-                        }), null, null);
+                        })));
 
                         Thread.Sleep(200);
 
@@ -213,15 +229,14 @@ namespace Velnotix.Communication.SerialCommunication
             }
             catch (Exception ex)
             {
-                // Any read failure, including the thread abort, ends the thread after a console
-                // print.
+                // Any read failure ends the thread after a console print.
                 Console.WriteLine(ex);
             }
         }
 
         /// <summary>
-        /// Sets the flag, then aborts after one millisecond, since the loop can sleep up to a
-        /// second between checks.
+        /// Sets the flag, then waits for the read thread to end: the loop sees the flag within
+        /// about a second, after handing on what it has read.
         /// </summary>
         public void StopAsyncLiveThread()
         {
@@ -231,8 +246,7 @@ namespace Velnotix.Communication.SerialCommunication
                 Thread.Sleep(1);
                 if (this.DataStreamingThread != null)
                 {
-                    if (this.DataStreamingThread.IsAlive == true)
-                        this.DataStreamingThread.Abort(this);
+                    this.DataStreamingThread.Join();
                 }
             }
             finally
