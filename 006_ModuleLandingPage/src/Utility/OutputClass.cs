@@ -82,9 +82,9 @@ namespace ModuleLandingPage.Utility
                 var rawFolderPath = Directory.GetCurrentDirectory() + "\\Raw Data Received\\";
                 Directory.CreateDirectory(rawFolderPath);
                 // The file name is stamped to the second, so two calls in the same second write
-                // the same file and the later one replaces the first.
+                // the same file, the later one after the first.
                 var inputDataFilePath = rawFolderPath + "InputData" + DateTime.Now.ToString(DATE_FORMAT) + ".txt";
-                using (var sw = new StreamWriter(inputDataFilePath))
+                using (var sw = new StreamWriter(inputDataFilePath, true))
                 {
                     sw.Write(currentData);
                 }

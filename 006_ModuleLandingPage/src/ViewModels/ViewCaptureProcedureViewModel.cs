@@ -397,9 +397,9 @@ namespace ModuleLandingPage.ViewModels
             {
                 // Create settings file
                 newVisualSettings.SaveSettings();
-                newVisualSettings.LoadSettings();
+                visualSettings = newVisualSettings.LoadSettings();
             }
-            else
+            if (visualSettings != null)
             {
                 // Relative to the working directory: with it at C:\App and a background of bg.png
                 // this gives C:\App\Theme\bg.png.
@@ -497,7 +497,23 @@ namespace ModuleLandingPage.ViewModels
             // On failure the buttons return to their idle state.
             if (_IVelnotixCapturingDevice.OpenConnection())
             {
-                // The handler is attached before listening starts so no early reading is missed.
+                DateTime L_dtNow = DateTime.Now;
+                // Folder of the template with a trailing separator, e.g. C:\T\Plan.xlsx gives
+                // C:\T\.
+                TemplateFilePath =
+                    Path.GetFullPath(TemplateFileAddress).Replace(TemplateFileInfo.Name, "");
+                // The session's .csv and .xlsx go beside the template.
+                ExcelExport.OutputPath = TemplateFilePath.TrimEnd('\\');
+                // Base name with no extension, shared by the CSV and the .xlsx, e.g. "Readings
+                // Capture COM3 yyyy-MM-dd HH-mm-ss" on a 24-hour clock. Two sessions on one port
+                // in the same second get the same name.
+                CurrentSessionOutputFile = $@"{ExcelExport.OutputPath}\Readings Capture {SelectedComPort} {L_dtNow.Year:0000}-"
+                    + $"{L_dtNow.Month:00}-{L_dtNow.Day:00} "
+                    + $"{L_dtNow.Hour:00}-{L_dtNow.Minute:00}-"
+                    + $"{L_dtNow.Second:00}";
+                // The session name is set and the handler attached before listening starts, so no
+                // early reading is missed or written elsewhere. Readings that arrive while Excel
+                // starts wait in the export's queue.
                 _IVelnotixCapturingDevice.OnLiveDataProcessed +=
                     CommunicationOnOnLiveDataStreamReceived;
                 _IVelnotixCapturingDevice.StartListeningLiveTrace();
@@ -531,20 +547,6 @@ namespace ModuleLandingPage.ViewModels
                 }
 
                 await ExcelExportDLL.Start(TemplateFileAddress).ConfigureAwait(false);
-                DateTime L_dtNow = DateTime.Now;
-                // Folder of the template with a trailing separator, e.g. C:\T\Plan.xlsx gives
-                // C:\T\.
-                TemplateFilePath =
-                    Path.GetFullPath(TemplateFileAddress).Replace(TemplateFileInfo.Name, "");
-                // The session's .csv and .xlsx go beside the template.
-                ExcelExport.OutputPath = TemplateFilePath.TrimEnd('\\');
-                // Base name with no extension, shared by the CSV and the .xlsx, e.g. "Readings
-                // Capture COM3 yyyy-MM-dd HH-mm-ss" on a 24-hour clock. Two sessions on one port
-                // in the same second get the same name.
-                CurrentSessionOutputFile = $@"{ExcelExport.OutputPath}\Readings Capture {SelectedComPort} {L_dtNow.Year:0000}-"
-                    + $"{L_dtNow.Month:00}-{L_dtNow.Day:00} "
-                    + $"{L_dtNow.Hour:00}-{L_dtNow.Minute:00}-"
-                    + $"{L_dtNow.Second:00}";
                 // Saved under the session name before Show. IsExcelRunning is always asked about
                 // this same name.
                 await ExcelExportDLL.Save(CurrentSessionOutputFile + TEMPLATE_EXTENSION).ConfigureAwait(false);
@@ -559,6 +561,10 @@ namespace ModuleLandingPage.ViewModels
             }
             else
             {
+                // No session: the timer must not see one, and the notifier goes with the attempt.
+                boolInProgress = false;
+                Theme.InProgress = false;
+                usbNotifier.Dispose();
                 CanConnect = true;
                 CanDisconnect = false;
                 CanBrowseForTemplate = true;
@@ -727,7 +733,9 @@ namespace ModuleLandingPage.ViewModels
                     CanConnect = ComPortsAvailable.Count > 0 && TemplateName != string.Empty;
                 }
             }
-            if (boolInProgress)
+            // CanDisconnect is set once connect has finished, so a tick during connect, while
+            // the workbook is still opening, ends nothing.
+            if (boolInProgress && CanDisconnect)
             {
                 // Closing the session workbook ends the session.
                 if (!ExcelExportDLL.IsExcelRunning(CurrentSessionOutputFile + TEMPLATE_EXTENSION))
