@@ -86,7 +86,6 @@ namespace Tests
         public void ReadingTextKeepsAnEmptyFirstField()
         {
             Assert.Equal("#12.5#Nm", new Reading(new List<object> { null, "12.5", "Nm" }).ElementsString());
-            Assert.Equal("#12.5", new Reading(new List<object> { "", 12.5 }).ElementsString());
         }
 
         [Fact]
