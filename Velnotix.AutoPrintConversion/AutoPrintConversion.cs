@@ -142,12 +142,11 @@ namespace Velnotix.AutoPrintConversion
                             // from zero before the header is inserted: "nan" or a number there
                             // keeps the default header, and any other text switches to the header
                             // with the reading status bit set.
-                            if (StringList[3].ToLower() != NAN_PARAMTER && StringList.Count > MININUM_LIVE_PRINT_FIELDS)
+                            if (StringList[FOURTH_COMPONENT].ToLower() != NAN_PARAMTER && StringList.Count > MININUM_LIVE_PRINT_FIELDS)
                             {
-                                float fltSecondary;
                                 try
                                 {
-                                    fltSecondary = float.Parse(StringList[3]);
+                                    float.Parse(StringList[FOURTH_COMPONENT]);
                                 }
                                 catch
                                 {

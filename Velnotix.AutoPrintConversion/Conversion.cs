@@ -28,7 +28,7 @@ namespace Velnotix.AutoPrintConversion
         public static float ConvertToFloatingPoint(string P_strDecimalNumber)
         {
             float sngNumber = 0;
-            string strDecimalNumber = P_strDecimalNumber.ToString();
+            string strDecimalNumber = P_strDecimalNumber;
             // A separator that is not the culture's decimal mark is mapped onto it. Only one
             // separator kind is replaced, period first, so under a comma culture "1.234,5" already
             // holds a comma and is left as it is.
