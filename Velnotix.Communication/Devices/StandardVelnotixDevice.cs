@@ -58,14 +58,14 @@ namespace Velnotix.Communication.Devices
             {
                 // The list is shared with the read thread, which adds to it under the same lock, so
                 // no byte arrives between the copy and Clear.
-                var intBytes = this._iCommunication.IncomingDataStream;
+                var incomingBytes = this._iCommunication.IncomingDataStream;
 
                 ASCIIEncoding ascii = new ASCIIEncoding();
-                lock (intBytes)
+                lock (incomingBytes)
                 {
                     // ASCII decoding turns bytes above 127 into '?'.
-                    var textString = ascii.GetString(intBytes.ToArray());
-                    intBytes.Clear();
+                    var textString = ascii.GetString(incomingBytes.ToArray());
+                    incomingBytes.Clear();
                     return textString;
                 }
             }

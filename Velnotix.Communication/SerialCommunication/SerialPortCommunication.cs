@@ -26,7 +26,7 @@ namespace Velnotix.Communication.SerialCommunication
         /// </summary>
         public List<byte> IncomingDataStream { get; set; } = new List<byte>();
         public int ComBaudRate { get; set; } = 921600;
-        private object TestLockObject { get; set; } = new object();
+        private object WriteLockObject { get; set; } = new object();
 
         public SerialPortCommunication(ISerialPortStream serialPortStream)
         {
@@ -48,7 +48,7 @@ namespace Velnotix.Communication.SerialCommunication
 
                 Logging.Logging.AddEvent(LogEvent.TYPE.INFORMATION, "COM : " + this.ComPort + " Baud : " + ComBaudRate.ToString(), "OpenPort", "", "");
 
-                return _ISerialPortStream.IsOpen ? true : false;
+                return _ISerialPortStream.IsOpen;
             }
             catch (Exception EX)
             {
@@ -79,7 +79,7 @@ namespace Velnotix.Communication.SerialCommunication
             try
             {
                 // Serialises writers with each other only; the read thread never takes this lock.
-                lock (TestLockObject)
+                lock (WriteLockObject)
                 {
                     // Opens on demand with the current port settings, so a write works without
                     // OpenPort.
