@@ -91,7 +91,7 @@ namespace Velnotix.AutoPrintConversion
                     intReturnCode = CheckAutoPrintFormatPresent(StringList[FIRST_ENTRY]);
                     // OK here only means the first token contains both brackets; whether its
                     // contents are valid hex is checked later by SetAutoPrintFormat.
-                    FormatPresent = (intReturnCode == RESULT.OK) ? true : false;
+                    FormatPresent = (intReturnCode == RESULT.OK);
 
                     // If no format string is present then insert default
                     if (!FormatPresent)
