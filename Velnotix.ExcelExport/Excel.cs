@@ -483,25 +483,25 @@ namespace Velnotix.ExcelExport
         {
             RESULT lResult = RESULT.OK;
 
-            int x = 0;
+            int intTableIndex = 0;
 
             try
             {
                 if (ExcelPresent)
                 {
-                    // ListObjects is 1-based. An x of 0 means no table on the current sheet has
-                    // this exact, case-sensitive name. The match is only checked; nothing is
-                    // stored.
+                    // ListObjects is 1-based. An intTableIndex of 0 means no table on the current
+                    // sheet has this exact, case-sensitive name. The match is only checked; nothing
+                    // is stored.
                     for (int intCount = 1; intCount <= wsWorksheet.ListObjects.Count; intCount++)
                     {
                         if (P_strTableName == wsWorksheet.ListObjects[intCount].Name)
                         {
-                            x = intCount;
+                            intTableIndex = intCount;
                             break;
                         }
                     }
 
-                    if (x == 0)
+                    if (intTableIndex == 0)
                     {
                         lResult = RESULT.TABLE_DOES_NOT_EXIST;
                         Logging.Logging.AddEvent(LogEvent.TYPE.ERROR, "SelectTable", "Table " + P_strTableName + " doesn't exist on Worksheet " + wsWorksheet.Name, "", "");

@@ -554,23 +554,21 @@ namespace Velnotix.ExcelExport
 
 			/* Assume an auto print format was parsed */
 
-			string strBinary = P_strAutoPrintFormat.ToString();
+			string strAutoPrintFormat = P_strAutoPrintFormat.ToString();
 
 			// Defragment string e.g. covert "[08000]" to "08000"
 
-			List<bool> lstBits = new List<bool>();
+			if (strAutoPrintFormat.Contains(AUTO_PRINT_FORMAT_START_CHAR))
+				strAutoPrintFormat = strAutoPrintFormat.Replace(AUTO_PRINT_FORMAT_START_CHAR, string.Empty);
 
-			if (strBinary.Contains(AUTO_PRINT_FORMAT_START_CHAR))
-				strBinary = strBinary.Replace(AUTO_PRINT_FORMAT_START_CHAR, string.Empty);
-
-			if (strBinary.Contains(AUTO_PRINT_FORMAT_END_CHAR))
-				strBinary = strBinary.Replace(AUTO_PRINT_FORMAT_END_CHAR, string.Empty);
+			if (strAutoPrintFormat.Contains(AUTO_PRINT_FORMAT_END_CHAR))
+				strAutoPrintFormat = strAutoPrintFormat.Replace(AUTO_PRINT_FORMAT_END_CHAR, string.Empty);
 
 			try
 			{
 				// A parse failure resets the format to 0, which clears every bit, so no optional
 				// field is read.
-				intAutoPrintFormat = int.Parse(strBinary, System.Globalization.NumberStyles.HexNumber);
+				intAutoPrintFormat = int.Parse(strAutoPrintFormat, System.Globalization.NumberStyles.HexNumber);
 			}
 			catch
 			{
@@ -589,15 +587,15 @@ namespace Velnotix.ExcelExport
 
 			/* Assume an auto print format was parsed */
 
-			string strBinary = P_strAutoPrintFormat.ToString();
+			string strAutoPrintFormat = P_strAutoPrintFormat.ToString();
 
 			/* Need to have something to signal auto print format is missing / invalid */
 
-			if (!strBinary.Contains(AUTO_PRINT_FORMAT_START_CHAR) || !strBinary.Contains(AUTO_PRINT_FORMAT_END_CHAR))
+			if (!strAutoPrintFormat.Contains(AUTO_PRINT_FORMAT_START_CHAR) || !strAutoPrintFormat.Contains(AUTO_PRINT_FORMAT_END_CHAR))
 			{
 				intAutoPrintFormat = 0;
-				if (!strBinary.Contains(AUTO_PRINT_FORMAT_START_CHAR)
-					&& !strBinary.Contains(AUTO_PRINT_FORMAT_END_CHAR))
+				if (!strAutoPrintFormat.Contains(AUTO_PRINT_FORMAT_START_CHAR)
+					&& !strAutoPrintFormat.Contains(AUTO_PRINT_FORMAT_END_CHAR))
 				{
 					eResult = RESULT.AUTO_PRINT_FORMAT_MISSING;
 					return eResult;
@@ -820,7 +818,7 @@ namespace Velnotix.ExcelExport
 					// Element 0 must be the bracketed hex format code. Its bits decide which of
 					// the later elements exist, so it is parsed before anything is read from the
 					// reading.
-					eResult = CheckAutoPrintFormatPresent(lObjReading.ReadingElements[0]);
+					eResult = CheckAutoPrintFormatPresent(lObjReading.ReadingElements[FIRST_ENTRY]);
 					if (eResult != RESULT.OK)
 					{
 						/* Ensure only TOM Live fields are present */
@@ -954,7 +952,7 @@ namespace Velnotix.ExcelExport
 
 		private Timer objTimer;
 
-		private void OnTimedEvent(Object P_objSource, ElapsedEventArgs P_elpsdeArgs)
+		private void OnTimedEvent(Object P_objSource, ElapsedEventArgs P_udtElapsedArgs)
 		{
 			// The timer is disabled while the queue drains, so ticks that fire every 10 ms cannot
 			// run ProcessQueue concurrently.

@@ -31,10 +31,10 @@ namespace Velnotix.ExcelExport
         /// Copies the given list rather than keeping it, so the caller can go on changing its list
         /// without affecting this reading.
         /// </summary>
-        public Reading(List<object> readingElerments)
+        public Reading(List<object> readingElements)
         {
             ReadingElements = new List<object>();
-            ReadingElements.AddRange(readingElerments);
+            ReadingElements.AddRange(readingElements);
         }
         /// <summary class="ElementsString">
         /// Creates a string which a list of all of the readings delimited by #

@@ -328,8 +328,8 @@ namespace Velnotix.ExcelExport
             int EndIndex;
             double TotalMean = 0, TotalRange = 0, MeanOfRanges = 0;
             int i = 0;
-            // These locals hide the Mean and Range properties. Line 312 reaches the property
-            // through this.Range.
+            // These locals hide the Mean and Range properties. The property is reached
+            // below through this.Range.
             double Mean = 0, Range = 0;
             while (i < M_intNumberOfSubgroups)
             {
