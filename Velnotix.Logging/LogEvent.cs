@@ -149,27 +149,27 @@ namespace Velnotix.Logging
 		/// </returns>
 		public static LogEvent Parse(string P_strLogEvent)
 		{
-			string[] P_strComponenets = null;
-			LogEvent P_udtLogEvent = new LogEvent();
+			string[] strComponents = null;
+			LogEvent udtLogEvent = new LogEvent();
 
-			P_strComponenets = P_strLogEvent.Split(COLUMN_SEPARATOR.ToCharArray());
+			strComponents = P_strLogEvent.Split(COLUMN_SEPARATOR.ToCharArray());
 			// Exactly seven columns are required; any other count returns a new ERR event stamped
 			// with the current time instead of throwing.
-			if (P_strComponenets.Length == (int)COMPONENTS.NO_OF_ITEMS)
+			if (strComponents.Length == (int)COMPONENTS.NO_OF_ITEMS)
 			{
-				P_udtLogEvent.M_strDateTime = P_strComponenets[(int)COMPONENTS.DATE_TIME];
+				udtLogEvent.M_strDateTime = strComponents[(int)COMPONENTS.DATE_TIME];
 				// Enum.Parse throws ArgumentException when the category is not a TYPE name.
-				P_udtLogEvent.Category = (LogEvent.TYPE)Enum.Parse(typeof(LogEvent.TYPE), P_strComponenets[(int)COMPONENTS.CATEGORY]);
-				P_udtLogEvent.ID = P_strComponenets[(int)COMPONENTS.ID];
-				P_udtLogEvent.Description = P_strComponenets[(int)COMPONENTS.DESCRIPTION];
-				P_udtLogEvent.StackTrace = P_strComponenets[(int)COMPONENTS.STACK_TRACE];
-				P_udtLogEvent.DetailedDescription = P_strComponenets[(int)COMPONENTS.DETAILED_DESCRIPTION];
-				P_udtLogEvent.CalledBy = P_strComponenets[(int)COMPONENTS.CALLED_BY];
+				udtLogEvent.Category = (LogEvent.TYPE)Enum.Parse(typeof(LogEvent.TYPE), strComponents[(int)COMPONENTS.CATEGORY]);
+				udtLogEvent.ID = strComponents[(int)COMPONENTS.ID];
+				udtLogEvent.Description = strComponents[(int)COMPONENTS.DESCRIPTION];
+				udtLogEvent.StackTrace = strComponents[(int)COMPONENTS.STACK_TRACE];
+				udtLogEvent.DetailedDescription = strComponents[(int)COMPONENTS.DETAILED_DESCRIPTION];
+				udtLogEvent.CalledBy = strComponents[(int)COMPONENTS.CALLED_BY];
 			}
 			else
-				P_udtLogEvent = new LogEvent(TYPE.ERR, "LOG ERROR", "Invalid string found in log file: " + P_strLogEvent);
+				udtLogEvent = new LogEvent(TYPE.ERR, "LOG ERROR", "Invalid string found in log file: " + P_strLogEvent);
 
-			return P_udtLogEvent;
+			return udtLogEvent;
 		}
 
 		/// <summary>

@@ -260,18 +260,18 @@ namespace Velnotix.Logging
 					return;
 				// Counts TYPE names so that negative categories and those above the count are
 				// rejected.
-				int P_intNoOfCategories = Enum.GetNames(typeof(LogEvent.TYPE)).Length;
-				if ((int)P_udtCategory > P_intNoOfCategories || (int)P_udtCategory < 0)
+				int intNoOfCategories = Enum.GetNames(typeof(LogEvent.TYPE)).Length;
+				if ((int)P_udtCategory > intNoOfCategories || (int)P_udtCategory < 0)
 					return;
 
 				// Adding a event to the queue
-				LogEvent P_udtLogEvent = new LogEvent(P_udtCategory, P_strID, P_strDescription, P_strStackTrace, P_strDetailedDescription);
+				LogEvent udtLogEvent = new LogEvent(P_udtCategory, P_strID, P_strDescription, P_strStackTrace, P_strDetailedDescription);
 				// Events queued from inside this class record this assembly's name.
-				P_udtLogEvent.CalledBy = Assembly.GetCallingAssembly().GetName().Name;
+				udtLogEvent.CalledBy = Assembly.GetCallingAssembly().GetName().Name;
 				// Before StartLogging has run, events are discarded without an error.
 				if (M_udtEventQueue != null)
 					lock (M_obj_EventQueueLock)
-						M_udtEventQueue.Enqueue(P_udtLogEvent);
+						M_udtEventQueue.Enqueue(udtLogEvent);
 			}
 			catch { }
 		}
@@ -287,16 +287,16 @@ namespace Velnotix.Logging
 		{
 			try
 			{
-				string P_strTemp = string.Empty;
+				string strFileName = string.Empty;
 				// Time uses hyphens because colons are not allowed in Windows file names, e.g.
 				// "Name yyyy-MM-dd HH-mm-ss.log".
 				if (BaseLogName == string.Empty)
-					P_strTemp = @"\" + Assembly.GetExecutingAssembly().GetName().Name + " " + DateTime.Now.ToString(DATE_FORMAT) + FILE_TYPE;
+					strFileName = @"\" + Assembly.GetExecutingAssembly().GetName().Name + " " + DateTime.Now.ToString(DATE_FORMAT) + FILE_TYPE;
 				else
-					P_strTemp = @"\" + BaseLogName + " " + DateTime.Now.ToString(DATE_FORMAT) + FILE_TYPE;
+					strFileName = @"\" + BaseLogName + " " + DateTime.Now.ToString(DATE_FORMAT) + FILE_TYPE;
 				if (M_strBaseFileName == string.Empty)
 					M_strBaseFileName = AppDomain.CurrentDomain.BaseDirectory + DEFAULT_LOGS_DIRECTORY;
-				M_udtFileInfo = new FileInfo(M_strBaseFileName + P_strTemp);
+				M_udtFileInfo = new FileInfo(M_strBaseFileName + strFileName);
 
 				// On the first start the directory does not exist yet and StartLogging creates it
 				// afterwards; a failure while deleting stops the remaining deletions but leaves
@@ -314,23 +314,23 @@ namespace Velnotix.Logging
 		private static void DeleteOldFiles()
 		{
 			// Deleting old files
-			string[] P_strListOfFiles = Directory.GetFiles(M_udtFileInfo.Directory.FullName, "*" + FILE_TYPE);
+			string[] strListOfFiles = Directory.GetFiles(M_udtFileInfo.Directory.FullName, "*" + FILE_TYPE);
 
-			TimeSpan P_udtSpan = new TimeSpan();
-			foreach (string P_strFile in P_strListOfFiles)
+			TimeSpan udtSpan = new TimeSpan();
+			foreach (string strFile in strListOfFiles)
 			{
 				// Age comes from the file system creation time, not from the time in the file
 				// name.
-				P_udtSpan = DateTime.Now - File.GetCreationTime(P_strFile);
-				if (P_udtSpan.TotalHours > NoHoursToKeep)
+				udtSpan = DateTime.Now - File.GetCreationTime(strFile);
+				if (udtSpan.TotalHours > NoHoursToKeep)
 				{
 					// The current log file is never deleted, even when it is older than the limit.
-					if (P_strFile != M_udtFileInfo.FullName)
+					if (strFile != M_udtFileInfo.FullName)
 					{
 						// Closed logs are left read only, and File.Delete fails on read only
 						// files.
-						File.SetAttributes(P_strFile, FileAttributes.Normal);
-						File.Delete(P_strFile);
+						File.SetAttributes(strFile, FileAttributes.Normal);
+						File.Delete(strFile);
 					}
 				}
 			}
@@ -341,21 +341,21 @@ namespace Velnotix.Logging
 		/// </summary>
 		private static void ProcessQueue()
 		{
-			string P_strOldFileName = null;
-			LogEvent P_udtTempLogEvent = null;
-			LogEvent P_udtContinuingEvent = null;
-			int P_intRetries = 0;
+			string strOldFileName = null;
+			LogEvent udtLogEvent = null;
+			LogEvent udtContinuingEvent = null;
+			int intRetries = 0;
 			// After one event is written successfully the method returns, so the rest of the queue
 			// waits for the next tick.
 			while (M_udtEventQueue.Count > 0)
 			{
 				lock (M_obj_EventQueueLock)
-					P_udtTempLogEvent = M_udtEventQueue.Dequeue();
-				P_intRetries = 0;
+					udtLogEvent = M_udtEventQueue.Dequeue();
+				intRetries = 0;
 
-				if (P_udtTempLogEvent != null)
+				if (udtLogEvent != null)
 				{
-					while (P_intRetries < RETRY_LIMIT)
+					while (intRetries < RETRY_LIMIT)
 					{
 						try
 						{
@@ -364,27 +364,27 @@ namespace Velnotix.Logging
 							if (File.Exists(CurrentLogFile))
 								File.SetAttributes(CurrentLogFile, FileAttributes.Normal);
 
-							File.AppendAllText(CurrentLogFile, P_udtTempLogEvent?.ToString() + Environment.NewLine);
+							File.AppendAllText(CurrentLogFile, udtLogEvent?.ToString() + Environment.NewLine);
 
 							// Check the file size
-							FileInfo P_udtFile = new FileInfo(CurrentLogFile);
+							FileInfo udtFile = new FileInfo(CurrentLogFile);
 							// Calculating logging file size.
-							if (P_udtFile.Length > MaxFileSize * BYTES_PER_KILOBYTE)
+							if (udtFile.Length > MaxFileSize * BYTES_PER_KILOBYTE)
 							{
 								// The event that crossed the limit stays in the old file; with the
 								// default 1000 KB this happens once the file passes 1,024,000
 								// bytes.
-								P_strOldFileName = CurrentLogFile;
+								strOldFileName = CurrentLogFile;
 								// This changes CurrentLogFile, so the old name must be captured
 								// first.
 								CreateFileName();
-								P_udtContinuingEvent = new LogEvent(LogEvent.TYPE.INFO, "LOG CHANGE", "Log continued in " + CurrentLogFile);
-								File.AppendAllText(P_strOldFileName, P_udtContinuingEvent.ToString() + Environment.NewLine);
-								File.SetAttributes(P_strOldFileName, FileAttributes.ReadOnly);
+								udtContinuingEvent = new LogEvent(LogEvent.TYPE.INFO, "LOG CHANGE", "Log continued in " + CurrentLogFile);
+								File.AppendAllText(strOldFileName, udtContinuingEvent.ToString() + Environment.NewLine);
+								File.SetAttributes(strOldFileName, FileAttributes.ReadOnly);
 
 								// These are queued, so they land in the new file after any events
 								// already waiting.
-								AddEvent(LogEvent.TYPE.INFO, "LOG CHANGE", "Log continued from " + P_strOldFileName);
+								AddEvent(LogEvent.TYPE.INFO, "LOG CHANGE", "Log continued from " + strOldFileName);
 								AddEvent(LogEvent.TYPE.INFO, "Header", M_strHeader);
 							}
 							// After a change of file the new file is not written yet; setting its
@@ -393,19 +393,19 @@ namespace Velnotix.Logging
 								File.SetAttributes(CurrentLogFile, FileAttributes.ReadOnly);
 
 							// The event is written: a handler that throws must not make it be written again.
-							try { UpdateStatus?.Invoke(P_udtTempLogEvent); } catch { }
+							try { UpdateStatus?.Invoke(udtLogEvent); } catch { }
 						}
 						catch (Exception exc)
 						{
-							P_intRetries++;
+							intRetries++;
 							// After the fifth failure the event goes to the exceptions file, or to
 							// the console if that also fails, and is then dropped.
-							if (P_intRetries == RETRY_LIMIT)
+							if (intRetries == RETRY_LIMIT)
 							{
 								// Log exception in a file and on the console
 								try
 								{
-									File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, M_strBaseFileName + LOGGING_EXCEPTIONS), P_udtTempLogEvent.ToString() + "|" + exc.Message + Environment.NewLine);
+									File.AppendAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, M_strBaseFileName + LOGGING_EXCEPTIONS), udtLogEvent.ToString() + "|" + exc.Message + Environment.NewLine);
 								}
 								catch (Exception ex)
 								{
