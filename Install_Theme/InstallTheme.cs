@@ -67,8 +67,7 @@ namespace Install_Theme
             strInstallDirectory = strInstallDirectory.Replace(ASSEMBLY_NAME, "");
 
             //Check if Theme exists
-            bool bolFlag = File.Exists(strThemeFile);
-            if (bolFlag)
+            if (File.Exists(strThemeFile))
             {
               // Extract Theme.zip to install directory
 
@@ -146,9 +145,7 @@ namespace Install_Theme
             string strFilePath = strInstallDirectory + STM_DRIVER_NAME;
             // Runs whether or not the theme steps succeeded; the driver setup is independent of
             // them.
-            bool bolSTM = File.Exists(strFilePath);
-
-            if(bolSTM)
+            if (File.Exists(strFilePath))
             {
               // Starts the driver setup without waiting, so Install returns while it may still be
               // running.
