@@ -50,15 +50,13 @@ namespace ModuleLandingPage.Utility
                 {
                     using (StreamWriter sw = new StreamWriter(fs))
                     {
-                        var arrayStrings = objList.ConvertAll(x => x.ToString()).ToArray();
-                        var stringList = arrayStrings.ToList();
+                        var stringList = objList.ConvertAll(x => x.ToString());
                         // The first item in the list is never written.
                         stringList.RemoveAt(0);
-                        var array = stringList.ToArray();
 
                         // Each item, the last included, is followed by a separator, so "a,b" is
                         // written as "a,b," and then a newline.
-                        foreach (string item in array)
+                        foreach (string item in stringList)
                         {
                             sw.Write(item);
                             sw.Write(separator);

@@ -12,15 +12,15 @@ namespace ModuleLandingPage.Utility
         public static ObservableCollection<string> GetAllComPorts()
         {
             var ret = new ObservableCollection<string>();
-            IEnumerable<string> comm = SerialPort.GetPortNames();
+            IEnumerable<string> portNames = SerialPort.GetPortNames();
 
             // Keeps only the digits of each port name, so "COM3" becomes 3; a name with no digits
             // makes Convert.ToInt32 throw.
-            var commdInt = comm.Select(L_strPortNames => Regex.Replace(L_strPortNames, @"\D*(\d+)\D*", "$1")).Select(L_strComNumber => Convert.ToInt32(L_strComNumber)).ToList();
+            var portNumbers = portNames.Select(L_strPortName => Regex.Replace(L_strPortName, @"\D*(\d+)\D*", "$1")).Select(L_strComNumber => Convert.ToInt32(L_strComNumber)).ToList();
             // Sorting as numbers puts COM2 before COM10 and drops names that repeat a number.
-            var portNames = commdInt.Select(x => x).Distinct().OrderBy(x => x).ToList();
+            var uniquePortNumbers = portNumbers.Distinct().OrderBy(x => x).ToList();
 
-            List<string> ports = portNames.Select(uniquePortNumber => "COM" + uniquePortNumber).ToList();
+            List<string> ports = uniquePortNumbers.Select(uniquePortNumber => "COM" + uniquePortNumber).ToList();
 
             foreach (var eachPort in ports)
             {

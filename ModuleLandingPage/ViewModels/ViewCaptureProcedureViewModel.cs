@@ -60,7 +60,7 @@ namespace ModuleLandingPage.ViewModels
         /// read it to decide whether a session is live.
         /// </summary>
         private bool boolInProgress = false;
-        private string strTemplateNeme = "";
+        private string _templateName = "";
         /// <summary>
         /// Elapsed fires on a thread-pool thread, so OnTimedEvent runs off the UI thread.
         /// </summary>
@@ -186,8 +186,8 @@ namespace ModuleLandingPage.ViewModels
         /// </summary>
         public string TemplateName
         {
-            get => strTemplateNeme;
-            set => SetProperty(ref strTemplateNeme, value);
+            get => _templateName;
+            set => SetProperty(ref _templateName, value);
         }
 
         /// <summary>
@@ -210,10 +210,10 @@ namespace ModuleLandingPage.ViewModels
         private const string XML_EXTENSION = ".xml";
 
         /// <summary>
-        /// Device interface class given to USBNotifier. Any removal in this class while a session
-        /// is live ends it.
+        /// Device interface class of COM ports, given to USBNotifier. Any removal in this class
+        /// while a session is live ends it.
         /// </summary>
-        private const string USB_DEVICES = "86E0D1E0-8089-11D0-9CE4-08003E301F73";
+        private const string COM_PORT_DEVICES = "86E0D1E0-8089-11D0-9CE4-08003E301F73";
 
         /// <summary>
         /// Fast is used only when SlowSpeedSelected is false, so Slow wins if both are set.
@@ -478,9 +478,9 @@ namespace ModuleLandingPage.ViewModels
             // MainWindow is read here, before the first await, while still on the UI thread. The
             // notifier needs this window handle to receive device-change messages.
             hMainwindow = (new WindowInteropHelper(Application.Current.MainWindow)).Handle;
-            guidPorts = new Guid (USB_DEVICES);
+            guidPorts = new Guid (COM_PORT_DEVICES);
             usbNotifier = new MadWizard.WinUSBNet.USBNotifier(hMainwindow, guidPorts);
-            usbNotifier.Removal += new USBEventHandler(USB_Removal);
+            usbNotifier.Removal += USB_Removal;
 
             int intBaudRate = FAST_BAUD_RATE;
             if (SlowSpeedSelected) intBaudRate = SLOW_BAUD_RATE;
